@@ -1,0 +1,35 @@
+using System.Collections;
+using LANNOLIX.Commands;
+using LANNOLIX.NetworkSystem;
+using UnityEngine;
+
+namespace LANNOLIX.Updater.Components
+{
+    public class ConnectivityCheck : MonoBehaviour
+    {
+        [SerializeField][Min(1.0f)] private float connectivityCheckFrequency = 5.0f;
+        [SerializeField] private GameObject connectivityWarning;
+
+        private float timeUntilNextConnectivityCheck;
+
+        private void Update()
+        {
+            if (timeUntilNextConnectivityCheck >= 0.0f)
+            {
+                timeUntilNextConnectivityCheck -= Time.deltaTime;
+                if (timeUntilNextConnectivityCheck < 0.0f)
+                {
+                    StartCoroutine(CheckInternetConnection());
+                }
+            }
+        }
+
+        private IEnumerator CheckInternetConnection()
+        {
+            yield return NetworkHandler.instance.CheckInternetConnection((IParamCommand<bool>)null);
+            connectivityWarning.SetActive(!NetworkHandler.instance.IsConnectedToInternet());
+
+            timeUntilNextConnectivityCheck = connectivityCheckFrequency;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace LANNOLIX.Updater.Components
+{
+    public class DontDestroyOnLoad : MonoBehaviour
+    {
+        void Awake()
+        {
+            DontDestroyOnLoad(gameObject);
+        }
+    }
+}
