@@ -1,0 +1,8 @@
+namespace LANNOLIX.Updater
+{
+    public class UpdaterError
+    {
+        public string ErrorMessage;
+        public string StackTrace;
+    }
+}
