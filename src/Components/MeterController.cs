@@ -76,6 +76,7 @@ namespace LANNOLIX.Updater.Components
             float clampedPercentage = Mathf.Clamp01(percentFull);
             if(targetMeterFill > clampedPercentage)
             {
+                targetMeterFill = clampedPercentage;
                 SetMeterFill(clampedPercentage);
                 IsAnimating = false;
             }
