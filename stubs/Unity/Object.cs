@@ -43,11 +43,12 @@ namespace UnityEngine
                 {
                     DestroyImmediate(child.gameObject);
                 }
-                foreach (Component component in gameObject.components.ToList())
+                foreach (Component component in gameObject.components.Skip(1).ToList())
                 {
                     DestroyImmediate(component);
                 }
                 gameObject.transform.SetParent(null);
+                gameObject.transform.destroyed = true;
                 GameObject.all.Remove(gameObject);
             }
             else if (obj is Component component)
