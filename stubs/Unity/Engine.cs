@@ -175,7 +175,7 @@ namespace UnityEngine
             else if (typeof(T) == typeof(Sprite))
             {
                 var texture = new Texture2D(2, 2);
-                asset = texture.LoadImage(File.ReadAllBytes(file)) ? new Sprite { texture = texture } : null;
+                asset = texture.LoadImage(File.ReadAllBytes(file)) ? new Sprite() : null;
             }
             else
             {
@@ -227,7 +227,6 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; internal set; }
     }
 
     public struct Vector2
