@@ -59,6 +59,7 @@ namespace UnityStandIn
                 UnityEngine.Object.DestroyImmediate(gameObject);
             }
             coroutines.Clear();
+            lastFrameTime = -1f;
             IsQuitting = false;
         }
 
