@@ -109,6 +109,7 @@ namespace Updater.Tests
                 }
 
                 using (Process process = Process.Start(start))
+                using (new System.Threading.Timer(_ => process.Kill(), null, 30000, -1))
                 {
                     string line;
                     while ((line = process.StandardOutput.ReadLine()) != null && line != "[screen] Play on")
