@@ -56,6 +56,11 @@ namespace LANNOLIX.Updater.Analytics
         {
             // Sending on quit needs Initialize to have run, because the provider and API are only
             // created there.
+            if (!IsInitialized)
+            {
+                return;
+            }
+
             SendAnalyticsData(new AnalyticsEventBuilder(AnalyticsEventTypes.PatcherQuit, "").Build());
         }
 

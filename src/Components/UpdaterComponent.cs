@@ -168,6 +168,13 @@ namespace LANNOLIX.Updater.Components
             playButton.onClick.RemoveListener(OnPlayButtonClicked);
             retryButton.onClick.RemoveListener(OnRetryButtonClicked);
             supportButton.onClick.RemoveListener(OnSupportButtonClicked);
+
+            if (Updater.Instance != null)
+            {
+                Updater.Instance.OnStatusChanged -= UpdateInProgressStatus;
+                Updater.Instance.OnReleaseNotesAvailable -= OnReleaseNotesAvailable;
+                Updater.Instance.OnBackgroundTextureAvailable -= OnBackgroundTextureAvailable;
+            }
         }
 
         private void OnPlayButtonClicked()
@@ -195,7 +202,10 @@ namespace LANNOLIX.Updater.Components
                         .Add(AnalyticsFieldTypes.StackTrace, ex.StackTrace)
                         .Build();
 
-                AnalyticsManager.Instance.SendAnalyticsData(patcherExceptionEvent);
+                if (AnalyticsManager.Instance != null)
+                {
+                    AnalyticsManager.Instance.SendAnalyticsData(patcherExceptionEvent);
+                }
             }
         }
 
@@ -210,7 +220,10 @@ namespace LANNOLIX.Updater.Components
             var patcherRetryEvent = new AnalyticsEventBuilder("PatcherRetry", "")
                         .Build();
 
-            AnalyticsManager.Instance.SendAnalyticsData(patcherRetryEvent);
+            if (AnalyticsManager.Instance != null)
+            {
+                AnalyticsManager.Instance.SendAnalyticsData(patcherRetryEvent);
+            }
 
             retryButton.interactable = false;
             meterController.SetState(MeterController.MeterState.InProgress);
@@ -223,7 +236,10 @@ namespace LANNOLIX.Updater.Components
             var patcherSupportEvent = new AnalyticsEventBuilder("PatcherSupport", "")
                         .Build();
 
-            AnalyticsManager.Instance.SendAnalyticsData(patcherSupportEvent);
+            if (AnalyticsManager.Instance != null)
+            {
+                AnalyticsManager.Instance.SendAnalyticsData(patcherSupportEvent);
+            }
 
             if (Updater.Instance.ConfigurationData != null &&
                 !string.IsNullOrEmpty(Updater.Instance.ConfigurationData.SupportUrl))

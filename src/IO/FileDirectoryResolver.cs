@@ -168,6 +168,7 @@ namespace LANNOLIX.Updater.IO
             {
                 pCurrentDirInfo = pStack.Pop();
                 pCurrentDirInfo.Create();
+                pCurrentDirInfo.Refresh();
 
                 if (!pCurrentDirInfo.Exists)
                 {
