@@ -42,15 +42,15 @@ namespace LANNOLIX.Updater.Components
                 return -1;
             }
 
-            int temp = currentArtIdx + 1;
-            if (temp >= textures.Count)
+            int nextArtIdx = currentArtIdx + 1;
+            if (nextArtIdx >= textures.Count)
             {
-                temp = 0;
+                nextArtIdx = 0;
             }
 
-            if (temp != currentArtIdx)
+            if (nextArtIdx != currentArtIdx)
             {
-                currentArtIdx = temp;
+                currentArtIdx = nextArtIdx;
                 rawImage.texture = textures[currentArtIdx];
             }
 

@@ -186,8 +186,8 @@ namespace LANNOLIX.Updater.Components
             {
                 Debug.Log("Launching app at: '" + appPath + "' with arguments: '" + appArgs + "'");
 
-                Process onwardBound = Process.Start(appPath, appArgs);
-                if (onwardBound != null)
+                Process appProcess = Process.Start(appPath, appArgs);
+                if (appProcess != null)
                 {
                     Application.Quit();
                 }

@@ -17,10 +17,10 @@ namespace LANNOLIX.Updater.IO
                 return new FileDirectoryResolverResult() { status = Status.SourcePathDidNotExist, caughtException = new Exception(pMessage) };
             }
 
-            bool pSourcePathIsDir = File.Exists(pDestPath);
-            bool pDestPathExists = Directory.Exists(pDestPath);
+            bool pDestPathIsFile = File.Exists(pDestPath);
+            bool pDestPathIsDir = Directory.Exists(pDestPath);
 
-            if (pSourcePathIsDir || pDestPathExists)
+            if (pDestPathIsFile || pDestPathIsDir)
             {
                 Debug.Log(this + "." + nameof(CreatePathAndCopyFile) + "() " + "direct copy possible");
 
