@@ -1,5 +1,4 @@
 using System.Collections;
-using LANNOLIX.Commands;
 using LANNOLIX.NetworkSystem;
 using UnityEngine;
 
@@ -26,7 +25,7 @@ namespace LANNOLIX.Updater.Components
 
         private IEnumerator CheckInternetConnection()
         {
-            yield return NetworkHandler.instance.CheckInternetConnection((IParamCommand<bool>)null);
+            yield return NetworkHandler.instance.CheckInternetConnection(null);
             connectivityWarning.SetActive(!NetworkHandler.instance.IsConnectedToInternet());
 
             timeUntilNextConnectivityCheck = connectivityCheckFrequency;

@@ -9,7 +9,7 @@ namespace LANNOLIX.Updater.Components
     [RequireComponent(typeof(Image))]
     public class LocalizedImage : MonoBehaviour
     {
-        [System.Serializable]
+        [Serializable]
         public class LocalizedSprite
         {
             public string languageKey;

@@ -110,20 +110,20 @@ namespace LANNOLIX.Updater.Components
         {
             if (AnalyticsManager.Instance == null || !AnalyticsManager.Instance.IsInitialized)
             {
-                UnityEngine.Debug.LogError("Failed to send updater analytics.");
+                Debug.LogError("Failed to send updater analytics.");
                 return;
             }
 
             if (updaterResult.Success)
             {
-                var patcherSuccessEvent = new AnalyticsEventBuilder("PatcherSuccess", "")
+                var patcherSuccessEvent = new AnalyticsEventBuilder(AnalyticsEventTypes.PatcherSuccess, "")
                         .Build();
 
                 AnalyticsManager.Instance.SendAnalyticsData(patcherSuccessEvent);
             }
             else
             {
-                var patcherFailureEvent = new AnalyticsEventBuilder("PatcherFailure", "")
+                var patcherFailureEvent = new AnalyticsEventBuilder(AnalyticsEventTypes.PatcherFailure, "")
                         .Add(AnalyticsFieldTypes.UpdaterProgress, updaterResult.Progress.ToString())
                         .Add(AnalyticsFieldTypes.Message, updaterResult.Error.ErrorMessage)
                         .Add(AnalyticsFieldTypes.StackTrace, updaterResult.Error.StackTrace)
@@ -196,7 +196,7 @@ namespace LANNOLIX.Updater.Components
             {
                 Debug.LogError(ex);
 
-                var patcherExceptionEvent = new AnalyticsEventBuilder("PatcherException", "")
+                var patcherExceptionEvent = new AnalyticsEventBuilder(AnalyticsEventTypes.PatcherException, "")
                         .Add(AnalyticsFieldTypes.ExceptionType, ex.GetType().ToString())
                         .Add(AnalyticsFieldTypes.Message, ex.Message)
                         .Add(AnalyticsFieldTypes.StackTrace, ex.StackTrace)
@@ -217,7 +217,7 @@ namespace LANNOLIX.Updater.Components
                 return;
             }
 
-            var patcherRetryEvent = new AnalyticsEventBuilder("PatcherRetry", "")
+            var patcherRetryEvent = new AnalyticsEventBuilder(AnalyticsEventTypes.PatcherRetry, "")
                         .Build();
 
             if (AnalyticsManager.Instance != null)
@@ -233,7 +233,7 @@ namespace LANNOLIX.Updater.Components
 
         private void OnSupportButtonClicked()
         {
-            var patcherSupportEvent = new AnalyticsEventBuilder("PatcherSupport", "")
+            var patcherSupportEvent = new AnalyticsEventBuilder(AnalyticsEventTypes.PatcherSupport, "")
                         .Build();
 
             if (AnalyticsManager.Instance != null)

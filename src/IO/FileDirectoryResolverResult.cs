@@ -5,7 +5,7 @@ namespace LANNOLIX.Updater.IO
     public struct FileDirectoryResolverResult
     {
         public Status status;
-        public System.Exception caughtException;
+        public Exception caughtException;
 
         public override string ToString()
         {

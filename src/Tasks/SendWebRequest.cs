@@ -119,7 +119,7 @@ namespace LANNOLIX.Updater.Tasks
                     updaterResult.Progress = Progress;
                     Debug.LogError($"Error! Attempt {attempt + 1}/{numAttempts}: {updaterResult.Error.ErrorMessage}");
 
-                    if ((attempt < numAttempts - 1))
+                    if (attempt < numAttempts - 1)
                     {
                         yield return new WaitForSeconds(cooldownSeconds);
                     }
